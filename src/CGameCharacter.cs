@@ -373,6 +373,13 @@ namespace TaskForce2
                 if (FullDamage)
                 {
                     SubStateMachine.ChangeState((int)ESubState.Dead);
+
+                    // The shooter gets the kill.
+                    CGameCharacter shooter = World.GetEntityAs<CGameCharacter>(shooterEntityId);
+                    if (shooter != null)
+                    {
+                        shooter.OnEnemyKilled();
+                    }
                 }
                 else
                 {

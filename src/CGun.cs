@@ -106,13 +106,13 @@ namespace TaskForce2
 
             if (OwnerType == CCharacterParams.EOwner.Player)
             {
-                // This must stay paired with AfterShootBullet, or bullets from the shooter's side
-                // stay unable to hit the other filter.
-                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Npc, (int)CPhysicsManager.ECollisionFilterId.Bullet, false);
+                // This must stay paired with AfterShootBullet, or bullets stay unable to hit the
+                // shooter's own filter.
+                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Player, (int)CPhysicsManager.ECollisionFilterId.Bullet, false);
             }
             else if (OwnerType == CCharacterParams.EOwner.Npc)
             {
-                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Player, (int)CPhysicsManager.ECollisionFilterId.Bullet, false);
+                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Npc, (int)CPhysicsManager.ECollisionFilterId.Bullet, false);
             }
         }
 
@@ -122,11 +122,11 @@ namespace TaskForce2
 
             if (OwnerType == CCharacterParams.EOwner.Player)
             {
-                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Npc, (int)CPhysicsManager.ECollisionFilterId.Bullet, true);
+                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Player, (int)CPhysicsManager.ECollisionFilterId.Bullet, true);
             }
             else if (OwnerType == CCharacterParams.EOwner.Npc)
             {
-                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Player, (int)CPhysicsManager.ECollisionFilterId.Bullet, true);
+                Simulator.EnableCollisions((int)CPhysicsManager.ECollisionFilterId.Npc, (int)CPhysicsManager.ECollisionFilterId.Bullet, true);
             }
         }
 

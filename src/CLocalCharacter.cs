@@ -529,7 +529,7 @@ namespace TaskForce2
 				float elapsedTime = this.ElapsedTime.FloatSeconds;
 
 				// get camera rotation speed based on raw device movement
-				Microsoft.Xna.Framework.Vector2 rotationSpeed = this.CharacterTemplate.LookSpeed;
+				Microsoft.Xna.Framework.Vector2 rotationSpeed = this.CharacterTemplate.LookSpeed * this.GetAimingFriction();
 
 				#region --- View left/right ---
 
@@ -629,6 +629,14 @@ namespace TaskForce2
 		protected override int OnLoopPlayingState( TTime elapsed )
 		{
 			int stateId = base.OnLoopPlayingState( elapsed );
+
+			// left stick moves, right stick aims
+			IController controller = API.ControllerManager.GetController( this.ControllerId );
+			if( controller != null )
+			{
+				this.Walk( controller.LeftStick );
+				this.Aim( controller.RightStick );
+			}
 
 			// get current velocity
 			float velocity = this.LinearVelocity.Length;
@@ -787,6 +795,13 @@ namespace TaskForce2
 			// camera fall
 			float t = CMath.Clamp( this.SubStateMachine.CurrentStateLoopTime.FloatSeconds / 3.0f, 0.0f, 1.0f );
 			this.mCamera.Fall( t );
+
+			if( this.IsRespawning )
+			{
+				// back at the starting position
+				this.Spawn( this.CharacterParams.WorldMatrix.Translation, this.CharacterParams.WorldMatrix.Forward );
+				stateId = CGameCharacter.ESubState.Alive;
+			}
 
 			return (int) stateId;
 		}
@@ -1115,6 +1130,11 @@ namespace TaskForce2
 					}
 				}
 			}
+		}
+
+		private void SendPlayerDeadMessageToAllPlayers( byte killerId )
+		{
+			this.SendMessageToAllPlayers( new CPlayerDeadMessage( this.OnlineId, killerId ) );
 		}
 
 		public void OnPlayerDeadMessage( CPlayerDeadMessage msg )

@@ -1,0 +1,7 @@
+namespace TaskForce2
+{
+	public enum EParticleEmitterId
+	{
+		Blood
+	}
+}
