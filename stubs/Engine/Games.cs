@@ -42,7 +42,11 @@ namespace Engine.Games
 			{
 				IController controller = Input.API.ControllerManager.GetController( id );
 				if ( PollActiveControllersOnly && !Input.API.ControllerManager.IsActive( id ) ) continue;
-				skipped |= controller.IsPressed( EButton.A ) || controller.IsPressed( EButton.B ) || controller.IsPressed( EButton.Start );
+				if ( controller.IsPressed( EButton.A ) || controller.IsPressed( EButton.B ) || controller.IsPressed( EButton.Start ) )
+				{
+					skipped = true;
+					( (CController) controller ).EndFrame( new TTime() );
+				}
 			}
 			if ( skipped || mTime >= TTime.FromMilliseconds( data.GetIntProperty( "Duration" ) ) )
 			{
