@@ -23,7 +23,11 @@ namespace TaskForce2
         {
             base.OnBulletImpact(contactPoint, damagePoints, shooterEntityId, shooterOnlineId);
 
-            SendMessageToPlayer(new CPlayerDamageMessage(shooterOnlineId, damagePoints, contactPoint));
+            // Team mates are spared, as on every console.
+            if (!IsSameTeam(shooterEntityId))
+            {
+                SendMessageToPlayer(new CPlayerDamageMessage(shooterOnlineId, damagePoints, contactPoint));
+            }
         }
 
         protected override CLevelResults.TEntry GetLevelResults(bool success)

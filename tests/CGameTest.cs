@@ -19,6 +19,11 @@ namespace TaskForce2.Tests
 
 		protected CGameTest()
 		{
+			NewGame();
+		}
+
+		protected void NewGame()
+		{
 			CReflectionHelper.AddAssembly( typeof( CMainMenu ).Assembly );
 			mGame = new CActionGame( "GameParamsXbox", "ActionGameParams" );
 			mScreen = mGame.Start();

@@ -50,6 +50,7 @@ namespace Engine.Games.Action
 		private Dictionary<int, IParticleEmitter> mEmitters = new Dictionary<int, IParticleEmitter>();
 		private Dictionary<int, CSource> mSources = new Dictionary<int, CSource>();
 		private Dictionary<int, AnimationEventHandler[]> mAnimationHandlers = new Dictionary<int, AnimationEventHandler[]>();
+		private bool mVisible;
 		private int mAnimation = -1;
 		private float mAnimationTime;
 		private string mNotification;
@@ -67,7 +68,15 @@ namespace Engine.Games.Action
 		public bool IsLocal { get; private set; }
 		public bool IsRemote { get; private set; }
 		public TVector3 LinearVelocity { get; set; }
-		public bool Visible { get; set; }
+		/// <summary>
+		/// Showing the character puts its body back into the simulation.
+		/// </summary>
+		public bool Visible
+		{
+			get { return mVisible; }
+			set { mVisible = value; mCapsule.Enabled |= value; }
+		}
+
 		public bool DefaultAnimationEnabled { get; set; }
 		public int Damage { get; private set; }
 		public int MaxDamage { get; private set; }
@@ -220,7 +229,9 @@ namespace Engine.Games.Action
 			SubStateMachine.Update( elapsed );
 			if ( IsPlaying || IsFinished )
 			{
+				// A character controller moves by the velocity it is given for the frame.
 				Position = Position + LinearVelocity * elapsed.FloatSeconds;
+				ResetLinearVelocity();
 				foreach ( CTrigger trigger in CharacterParams.Manager.Arena.Triggers.ToList() )
 				{
 					if ( trigger.Enabled && trigger.Touches( Position ) ) OnTrigger( trigger );
@@ -396,7 +407,7 @@ namespace Engine.Games.Action
 			string state = IsPlaying ? "Playing" : IsFinished ? "Finished" : "Waiting";
 			CWeapon weapon = ActiveWeapon as CWeapon;
 			return string.Format( "{0}: {1} facing {2:0} {3} damage {4}/{5}{6} {7}{8}{9}{10}", Name, Position,
-				Orientation.ToDegrees( true ), AnimationName, Damage, MaxDamage, FullDamage ? " down" : "", state,
+				Orientation.ToDegrees( true ) + 0f, AnimationName, Damage, MaxDamage, FullDamage ? " down" : "", state,
 				entry.Valid ? " score " + entry.mScore : "", Visible ? "" : " hidden",
 				weapon == null ? "" : mWeaponHidden ? " weapon hidden" : " weapon " + weapon.Describe() ) +
 				string.Concat( mSubEntities.Select( c => "\n    " + c.Describe() ) );

@@ -130,7 +130,7 @@ namespace Engine.Games
 		{
 			CCameraRotation r = mFirstPerson.Rotation;
 			return "Camera " + GetCurrentCamera().Name + " at " + mFirstPerson.Position + " looking " + r.LookAtVector +
-				string.Format( " roll {0:0.0}", r.Roll.ToDegrees( false ) );
+				string.Format( " height {0:0.0000} roll {1:0.0}", mFirstPerson.Position.Y, r.Roll.ToDegrees( false ) );
 		}
 	}
 
