@@ -226,6 +226,7 @@ namespace Engine.Games.Action
 				if ( controller.IsPressed( EButton.Back ) ) foreach ( CCameraGroup camera in mSubEntities ) camera.ChangeCamera();
 			}
 			StateMachine.Update( elapsed );
+			foreach ( CCameraGroup entity in mSubEntities ) entity.Update( elapsed );
 			SubStateMachine.Update( elapsed );
 			if ( IsPlaying || IsFinished )
 			{
@@ -239,7 +240,6 @@ namespace Engine.Games.Action
 			}
 			OnAttachWeapons();
 			if ( !mWeaponHidden && ActiveWeapon != null ) ( (CWeapon) ActiveWeapon ).Update( elapsed );
-			foreach ( CCameraGroup entity in mSubEntities ) entity.Update( elapsed );
 			foreach ( CSource source in mSources.Values ) source.Update( elapsed );
 			UpdateAnimation( elapsed );
 			mNotificationTime = TTime.FromMilliseconds( System.Math.Max( 0, mNotificationTime.Milliseconds - elapsed.Milliseconds ) );

@@ -31,6 +31,7 @@ namespace Engine.Logic
 	public class CStateMachine
 	{
 		private Dictionary<int, TState> mStates = new Dictionary<int, TState>();
+		private bool mUpdating;
 
 		public int CurrentStateId { get; private set; }
 		public TTime CurrentStateLoopTime { get; private set; }
@@ -69,14 +70,19 @@ namespace Engine.Logic
 			if ( mStates.TryGetValue( id, out state ) && state.Enter != null ) state.Enter();
 		}
 
+		/// <summary>
+		/// A loop that updates its owner again does not run the machine a second time.
+		/// </summary>
 		public void Update( TTime elapsed )
 		{
 			TState state;
-			if ( CurrentStateId < 0 ) return;
+			if ( CurrentStateId < 0 || mUpdating ) return;
 			CurrentStateLoopTime = CurrentStateLoopTime + elapsed;
 			if ( mStates.TryGetValue( CurrentStateId, out state ) && state.Loop != null )
 			{
+				mUpdating = true;
 				int next = state.Loop( elapsed );
+				mUpdating = false;
 				if ( next != CurrentStateId ) ChangeState( next );
 			}
 		}
