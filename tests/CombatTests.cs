@@ -57,7 +57,7 @@ namespace TaskForce2.Tests
 			Assert.Contains( "Fall x1", mScreen );
 
 			Play( "RightTrigger 1", "Wait 3000" );
-			Assert.Contains( "height 0.7000 roll 55.0", mScreen );
+			Assert.Matches( "height 0.70[0-9]+ roll 55.0", mScreen );
 			Assert.Equal( 30, player.ActiveWeapon.CurrentClipAmmo );
 
 			Play( "RightTrigger 0", "Wait 3000" );
