@@ -69,5 +69,22 @@ namespace TaskForce2.Tests
 			Play( "" );
 			Assert.Equal( 25, player.Damage );
 		}
+
+		[Fact]
+		public void WeaponsChangeReloadAndFollowAutoReloadOption()
+		{
+			Profile.AutoReloading = 0;
+			StartSinglePlayer();
+			Assert.Contains( "Weapon (PistolIcon)\n    Ammo: 12/4", Play( "Y" ) );
+			Assert.Contains( "Player1: (0.00, 0.00, 0.00) facing 0 Swap", mScreen );
+
+			Assert.Contains( "weapon Pistol 11/4 Firing", Play( "RightTrigger 1", "Wait 300" ) );
+			Play( "RightTrigger 0", "X" );
+			Assert.Contains( "facing 0 Reload damage", mScreen );
+			Assert.Contains( "weapon Pistol 12/3 Ready", Play( "Wait 1600" ) );
+
+			Play( "Y", "RightTrigger 1", "Wait 4000" );
+			Assert.Contains( "weapon Rifle 0/3 Ready", mScreen );
+		}
 	}
 }

@@ -51,8 +51,8 @@ namespace Engine.Games.Action
 		private Dictionary<int, CSource> mSources = new Dictionary<int, CSource>();
 		private Dictionary<int, AnimationEventHandler[]> mAnimationHandlers = new Dictionary<int, AnimationEventHandler[]>();
 		private bool mVisible;
-		private int mAnimation = -1;
-		private float mAnimationTime;
+		private int mUpper = -1, mLower = -1;
+		private float mUpperTime, mLowerTime;
 		private string mNotification;
 		private TTime mNotificationTime;
 
@@ -251,7 +251,11 @@ namespace Engine.Games.Action
 
 		public string AnimationName
 		{
-			get { return mAnimation >= 0 && mAnimation < CharacterTemplate.Animations.Length ? CharacterTemplate.Animations[mAnimation] : "None"; }
+			get
+			{
+				int id = UpperAnimationIsActive ? mUpper : mLower;
+				return id >= 0 && id < CharacterTemplate.Animations.Length ? CharacterTemplate.Animations[id] : "None";
+			}
 		}
 
 		public void RegisterAnimationEventHandlers( int animationId, AnimationEventHandler eventHandler, AnimationEventHandler endHandler )
@@ -260,30 +264,34 @@ namespace Engine.Games.Action
 		}
 
 		/// <summary>
-		/// An animation runs for a second; one with handlers fires event 0 as it starts and event 1 as
-		/// it ends.
+		/// An animation runs for a second. A forced restart plays on the upper body over the lower
+		/// body's one. One with handlers fires event 0 as it starts and event 1 as it ends.
 		/// </summary>
 		public void PlayAnimation( int animId, bool forceRestart )
 		{
-			if ( animId == mAnimation && !forceRestart ) return;
-			mAnimation = animId;
-			mAnimationTime = 0;
+			if ( forceRestart ) { mUpper = animId; mUpperTime = 0; }
+			else if ( animId != mLower ) { mLower = animId; mLowerTime = 0; }
+			else return;
 			AnimationEventHandler[] handlers;
 			if ( mAnimationHandlers.TryGetValue( animId, out handlers ) && handlers[0] != null ) handlers[0]( 0, 2 );
 		}
 
 		private void UpdateAnimation( TTime elapsed )
 		{
-			float before = mAnimationTime;
-			mAnimationTime += elapsed.FloatSeconds;
-			AnimationEventHandler[] handlers;
-			if ( before < mAnimationLength && mAnimationTime >= mAnimationLength &&
-				mAnimationHandlers.TryGetValue( mAnimation, out handlers ) && handlers[1] != null ) handlers[1]( 1, 2 );
+			foreach ( int id in new int[] { mUpper, mLower } )
+			{
+				float before = id == mUpper ? mUpperTime : mLowerTime;
+				AnimationEventHandler[] handlers;
+				if ( before < mAnimationLength && before + elapsed.FloatSeconds >= mAnimationLength &&
+					mAnimationHandlers.TryGetValue( id, out handlers ) && handlers[1] != null ) handlers[1]( 1, 2 );
+			}
+			mUpperTime += elapsed.FloatSeconds;
+			mLowerTime += elapsed.FloatSeconds;
 		}
 
-		public bool UpperAnimationIsActive { get { return mAnimation >= 0 && mAnimationTime < mAnimationLength; } }
-		public float UpperAnimationTimeRelative { get { return mAnimationTime / mAnimationLength; } }
-		public void StopUpperAnimation() { mAnimationTime = mAnimationLength; }
+		public bool UpperAnimationIsActive { get { return mUpper >= 0 && mUpperTime < mAnimationLength; } }
+		public float UpperAnimationTimeRelative { get { return mUpperTime / mAnimationLength; } }
+		public void StopUpperAnimation() { mUpperTime = mAnimationLength; }
 
 		#endregion
 
