@@ -13,7 +13,6 @@ namespace Engine.Audio
 		public string Name { get; private set; }
 		public bool IsStopped { get; private set; }
 		public TTime StoppedTime { get; private set; }
-		public int PlayCount { get; private set; }
 
 		public CSource( string name )
 		{
@@ -26,7 +25,6 @@ namespace Engine.Audio
 		{
 			IsStopped = false;
 			mPlayTime = new TTime();
-			PlayCount++;
 			API.SoundPlayer.PlaySound( Name );
 		}
 

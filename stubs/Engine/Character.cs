@@ -82,7 +82,6 @@ namespace Engine.Games.Action
 		public int MaxDamage { get; private set; }
 		public TTime ElapsedTime { get; private set; }
 		public CLayer Display { get; private set; }
-		public bool Paused { get; private set; }
 
 		public CCharacter( CCharacterParams param )
 		{
@@ -183,7 +182,7 @@ namespace Engine.Games.Action
 			Display = enable ? Gui.API.LayerManager.GetLayer( layer ) : null;
 		}
 
-		protected internal virtual void OnPause( bool pause ) { Paused = pause; }
+		protected internal virtual void OnPause( bool pause ) { }
 		protected internal virtual void ApplyProfileSettings() { }
 		protected internal virtual void OnTrigger( CTrigger trigger ) { }
 		protected internal virtual void OnAttachWeapons() { }
@@ -310,8 +309,6 @@ namespace Engine.Games.Action
 			if ( ActiveWeapon != null ) ( (CWeapon) ActiveWeapon ).PullTrigger( false );
 			mWeaponHidden = true;
 		}
-
-		public bool WeaponHidden { get { return mWeaponHidden; } }
 
 		public void SetWeaponTransform( TMatrix boneTransform, TMatrix world )
 		{

@@ -20,8 +20,6 @@ namespace Engine
 		public static TTime operator +( TTime a, TTime b ) { a.mTicks += b.mTicks; return a; }
 		public static bool operator >=( TTime a, TTime b ) { return a.mTicks >= b.mTicks; }
 		public static bool operator <=( TTime a, TTime b ) { return a.mTicks <= b.mTicks; }
-		public static bool operator >( TTime a, TTime b ) { return a.mTicks > b.mTicks; }
-		public static bool operator <( TTime a, TTime b ) { return a.mTicks < b.mTicks; }
 
 		public override string ToString() { return Milliseconds + " ms"; }
 

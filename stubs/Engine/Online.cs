@@ -142,11 +142,6 @@ namespace Engine.Online.API
 			return CurrentSession;
 		}
 
-		public static void Leave()
-		{
-			CurrentSession = null;
-		}
-
 		/// <summary>
 		/// What was sent since the last call, the latest of each kind.
 		/// </summary>
