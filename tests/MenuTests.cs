@@ -83,9 +83,10 @@ namespace TaskForce2.Tests
 		[Fact]
 		public void TrialShowsFullGameOnLockedSoldierFocus()
 		{
-			Play( "A", "Down", "Down", "Down", "Down", "Down", "A" );
-			( (Engine.Gui.CMenu) Layer( "CharacterSetupScreen" ) ).MoveFocus( 4, true );
-			Assert.Contains( "Soldier05 (Eagle)\n    Team2\n    FullGame", Play( "" ) );
+			Play( "A", "Down", "Down", "Down", "Down", "Down", "A", "Down", "Down", "Down", "Down" );
+			Assert.Contains( "Soldier05 (Eagle)\n    Team2\n    FullGame", mScreen );
+			Assert.Contains( "> CharacterSetupScreen", Play( "A" ) );
+			Assert.Equal( 0, Profile.CharacterIndex );
 		}
 
 		[Fact]

@@ -220,10 +220,12 @@ namespace Engine.Gui
 			if ( window != null ) window.Enabled = enable;
 		}
 
+		/// <summary>
+		/// A locked (disabled) button takes the focus but not a press.
+		/// </summary>
 		private bool CanFocus( CWindow window )
 		{
-			CButton button = window as CButton;
-			return window.Visible && ( ( button != null && button.Enabled ) || window is CSpinner );
+			return window.Visible && ( window is CButton || window is CSpinner );
 		}
 
 		private void SetFocus( CWindow window, bool notify )
@@ -279,14 +281,14 @@ namespace Engine.Gui
 		}
 
 		/// <summary>
-		/// A presses the focused button: its callback, else the layer it opens.
+		/// A presses the focused button, unless locked: its callback, else the layer it opens.
 		/// </summary>
 		internal void Press( TAction action, EControllerId controllerId )
 		{
 			CButton button = mFocus as CButton;
 			if ( button == null || !CanFocus( button ) ) OnAccept( action, controllerId );
-			else if ( button.OnPress != null ) button.OnPress();
-			else if ( button.Opens != null ) API.LayerManager.OpenLayer( button.Opens );
+			else if ( button.Enabled && button.OnPress != null ) button.OnPress();
+			else if ( button.Enabled && button.Opens != null ) API.LayerManager.OpenLayer( button.Opens );
 		}
 	}
 
