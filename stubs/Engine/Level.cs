@@ -240,6 +240,7 @@ namespace Engine.Games.Action
 			Paused = false;
 			LevelTime = new TTime();
 			Physics.API.Simulator.Reset();
+			Graphics.API.SceneManager.Reset();
 			CharacterManager = (CCharacterManager) CReflectionHelper.CreateInstance( CurrentLevelParams.CharacterManagerClass, CurrentLevelParams );
 			CharacterManager.CreateCharacters( GameModeId );
 			Gui.API.LayerManager.CloseLayer( "LoadingScreen" );
