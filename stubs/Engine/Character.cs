@@ -210,7 +210,7 @@ namespace Engine.Games.Action
 		public virtual void Update( TTime elapsed )
 		{
 			ElapsedTime = elapsed;
-			CWeapon weapon = mWeaponHidden ? null : ActiveWeapon as CWeapon;
+			CWeapon weapon = mWeaponHidden ? null : Weapon;
 			if ( IsLocal && IsPlaying )
 			{
 				IController controller = Input.API.ControllerManager.GetController( ControllerId );
@@ -238,7 +238,7 @@ namespace Engine.Games.Action
 				}
 			}
 			OnAttachWeapons();
-			if ( !mWeaponHidden && ActiveWeapon != null ) ( (CWeapon) ActiveWeapon ).Update( elapsed );
+			if ( !mWeaponHidden && Weapon != null ) Weapon.Update( elapsed );
 			foreach ( CSource source in mSources.Values ) source.Update( elapsed );
 			UpdateAnimation( elapsed );
 			mNotificationTime = TTime.FromMilliseconds( System.Math.Max( 0, mNotificationTime.Milliseconds - elapsed.Milliseconds ) );
@@ -296,7 +296,9 @@ namespace Engine.Games.Action
 
 		#region Weapons
 
-		public IWeapon ActiveWeapon { get { return mActiveWeapon < mWeapons.Count ? mWeapons[mActiveWeapon] : null; } }
+		public IWeapon ActiveWeapon { get { return Weapon; } }
+
+		private CWeapon Weapon { get { return mActiveWeapon < mWeapons.Count ? mWeapons[mActiveWeapon] : null; } }
 
 		public void SelectFirstWeapon()
 		{
@@ -306,13 +308,13 @@ namespace Engine.Games.Action
 
 		public void HideWeapon()
 		{
-			if ( ActiveWeapon != null ) ( (CWeapon) ActiveWeapon ).PullTrigger( false );
+			if ( Weapon != null ) Weapon.PullTrigger( false );
 			mWeaponHidden = true;
 		}
 
 		public void SetWeaponTransform( TMatrix boneTransform, TMatrix world )
 		{
-			if ( ActiveWeapon != null ) ( (CWeapon) ActiveWeapon ).World = world;
+			if ( Weapon != null ) Weapon.World = world;
 		}
 
 		public bool WeaponAutoReloading { set { foreach ( CWeapon weapon in mWeapons ) weapon.AutoReload = value; } }
@@ -374,13 +376,11 @@ namespace Engine.Games.Action
 
 		#region Online
 
-		private void Send( object message )
+		protected void SendMessageToAllPlayers( object message )
 		{
 			ISession session = Online.API.SessionManager.Session;
 			if ( session != null ) session.SendToAll( message );
 		}
-
-		protected void SendMessageToAllPlayers( object message ) { Send( message ); }
 
 		/// <summary>
 		/// Sends to this character's own console; for a remote character, the other console.
@@ -391,10 +391,10 @@ namespace Engine.Games.Action
 			if ( session != null && CharacterParams.Player != null ) session.SendTo( CharacterParams.Player, message );
 		}
 
-		public void SendPositionMessageToAllPlayers( TTime elapsed ) { Send( new CPositionMessage { Position = Position, Forward = ForwardVector } ); }
-		public void SendClockMessageToAllPlayers( TTime elapsed, TTime levelTime ) { Send( new CClockMessage { Clock = levelTime } ); }
-		public void SendTriggerMessageToAllPlayers( CTrigger trigger ) { Send( new CTriggerMessage { TriggerIndex = trigger.Index } ); }
-		public void SendSpawnMessageToAllPlayers( TVector3 position, TVector3 direction ) { Send( new CSpawnMessage { Position = position, Direction = direction } ); }
+		public void SendPositionMessageToAllPlayers( TTime elapsed ) { SendMessageToAllPlayers( new CPositionMessage { Position = Position, Forward = ForwardVector } ); }
+		public void SendClockMessageToAllPlayers( TTime elapsed, TTime levelTime ) { SendMessageToAllPlayers( new CClockMessage { Clock = levelTime } ); }
+		public void SendTriggerMessageToAllPlayers( CTrigger trigger ) { SendMessageToAllPlayers( new CTriggerMessage { TriggerIndex = trigger.Index } ); }
+		public void SendSpawnMessageToAllPlayers( TVector3 position, TVector3 direction ) { SendMessageToAllPlayers( new CSpawnMessage { Position = position, Direction = direction } ); }
 
 		public void ShowOnlineNotification( string text, TTime duration )
 		{
@@ -410,7 +410,7 @@ namespace Engine.Games.Action
 		{
 			CLevelResults.TEntry entry = GetLevelResults( false );
 			string state = IsPlaying ? "Playing" : IsFinished ? "Finished" : "Waiting";
-			CWeapon weapon = ActiveWeapon as CWeapon;
+			CWeapon weapon = Weapon;
 			return string.Format( "{0}: {1} facing {2:0} {3} damage {4}/{5}{6} {7}{8}{9}{10}", Name, Position,
 				Orientation.ToDegrees( true ) + 0f, AnimationName, Damage, MaxDamage, FullDamage ? " down" : "", state,
 				entry.Valid ? " score " + entry.mScore : "", Visible ? "" : " hidden",

@@ -21,10 +21,14 @@ namespace Engine.Games
 	public class CSkippableSplashScreen : CLayer
 	{
 		private TTime mTime;
+		private CPropertyParser mData;
 
 		public bool PollActiveControllersOnly { get; set; }
 
-		public CSkippableSplashScreen( CLayerParams param ) : base( param ) { }
+		public CSkippableSplashScreen( CLayerParams param ) : base( param )
+		{
+			mData = new CPropertyParser( param.CustomData );
+		}
 
 		protected internal override void OnOpen( object param )
 		{
@@ -36,7 +40,6 @@ namespace Engine.Games
 		{
 			base.Update( elapsed );
 			mTime = mTime + elapsed;
-			CPropertyParser data = new CPropertyParser( Params.CustomData );
 			bool skipped = false;
 			for ( EControllerId id = EControllerId.ControllerId1; id <= EControllerId.ControllerId4; ++id )
 			{
@@ -48,10 +51,10 @@ namespace Engine.Games
 					( (CController) controller ).EndFrame( new TTime() );
 				}
 			}
-			if ( skipped || mTime >= TTime.FromMilliseconds( data.GetIntProperty( "Duration" ) ) )
+			if ( skipped || mTime >= TTime.FromMilliseconds( mData.GetIntProperty( "Duration" ) ) )
 			{
 				CloseThisLayer();
-				if ( data.GetStringProperty( "Next" ) != null ) Gui.API.LayerManager.OpenLayer( data.GetStringProperty( "Next" ) );
+				if ( mData.GetStringProperty( "Next" ) != null ) Gui.API.LayerManager.OpenLayer( mData.GetStringProperty( "Next" ) );
 				else Action.CActionGame.Exit();
 			}
 		}
@@ -167,7 +170,7 @@ namespace Engine.Games
 		private void ShowRows()
 		{
 			List<KeyValuePair<string, int>> scores = API.ScoreBoardManager.GetScores( mShowingGlobal );
-			List<CLabel> rows = mWindows.OfType<CLabel>().Where( w => w.Name.StartsWith( "Row" ) ).ToList();
+			List<CLabel> rows = GetRows( "Row" );
 			for ( int i = 0; i < rows.Count; ++i )
 			{
 				int rank = mTop + i;
@@ -182,7 +185,7 @@ namespace Engine.Games
 		internal override void OnDirection( EButton button )
 		{
 			int count = API.ScoreBoardManager.GetScores( mShowingGlobal ).Count;
-			int rows = mWindows.Count( w => w.Name.StartsWith( "Row" ) );
+			int rows = GetRows( "Row" ).Count;
 			if ( button == EButton.Up && mTop > 0 ) mTop--;
 			if ( button == EButton.Down && mTop + rows < count ) mTop++;
 			ShowRows();
@@ -235,11 +238,10 @@ namespace Engine.Games
 			ShowSessions();
 		}
 
-		private List<CLabel> Rows { get { return mWindows.OfType<CLabel>().Where( w => w.Name.StartsWith( "Session" ) ).ToList(); } }
 
 		private void ShowSessions()
 		{
-			List<CLabel> rows = Rows;
+			List<CLabel> rows = GetRows( "Session" );
 			for ( int i = 0; i < rows.Count; ++i )
 			{
 				CSessionInfo info = mTop + i < mSessions.Count ? mSessions[mTop + i] : null;
@@ -253,12 +255,12 @@ namespace Engine.Games
 
 		internal override bool IsFocused( CWindow window )
 		{
-			return ShowFocus && Rows.IndexOf( window as CLabel ) == mFocus - mTop;
+			return ShowFocus && GetRows( "Session" ).IndexOf( window as CLabel ) == mFocus - mTop;
 		}
 
 		internal override void OnDirection( EButton button )
 		{
-			int rows = Rows.Count;
+			int rows = GetRows( "Session" ).Count;
 			if ( button == EButton.Up && mFocus > 0 ) mFocus--;
 			if ( button == EButton.Down && mFocus < mSessions.Count - 1 ) mFocus++;
 			mTop = CMath.Clamp( mTop, mFocus - rows + 1, mFocus );

@@ -137,6 +137,14 @@ namespace Engine.Gui
 		protected internal virtual void OnYButtonPressed( TAction action, EControllerId controllerId ) { }
 		internal virtual void OnDirection( EButton button ) { }
 
+		/// <summary>
+		/// The labels whose names start with the prefix (list rows), in data order.
+		/// </summary>
+		internal List<CLabel> GetRows( string prefix )
+		{
+			return mWindows.OfType<CLabel>().Where( w => w.Name.StartsWith( prefix ) ).ToList();
+		}
+
 		public CWindow GetWindow( string name )
 		{
 			return mWindows.FirstOrDefault( w => w.Name == name );
