@@ -30,8 +30,7 @@ namespace TaskForce2
         }
 
         /// <summary>
-        /// A bullet contact above this world height counts as a headshot, regardless of where the
-        /// character stands.
+        /// A bullet contact more than this height above the character's feet counts as a headshot.
         /// </summary>
         protected const float mHeadshotHeight = 1.8f;
 
@@ -365,7 +364,7 @@ namespace TaskForce2
             {
                 EmitBloodParticles(contactPoint);
 
-                bool headshot = contactPoint.Y > mHeadshotHeight;
+                bool headshot = contactPoint.Y - Position.Y > mHeadshotHeight;
 
                 // A headshot applies MaxDamage, so one headshot is always enough to kill.
                 IncreaseDamage(headshot ? MaxDamage : damagePoints, true);

@@ -36,11 +36,8 @@ namespace TaskForce2
 			CharacterSetupScreenIsOpen = false;
 			GameMode = param as IGameMode;
 
-			if ( null != GameMode )
-			{
-				// The name is set only when a game mode was given; otherwise it can stay unset.
-				mCharacterSetupMenuName = "CharacterSetupScreen";
-			}
+			// The character screen is the same with or without a game mode.
+			mCharacterSetupMenuName = "CharacterSetupScreen";
 
 			// Only local-match controls are shown; join, session and match type stay hidden.
 			HideWindow( "StartMatch", false );

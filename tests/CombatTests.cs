@@ -21,6 +21,13 @@ namespace TaskForce2.Tests
 			Assert.True( Cpu( 0 ).IsDead );
 			Assert.Contains( "Score:    100", mScreen );
 			Assert.Contains( "Rumble: left 0.0 right 0.3", mScreen );
+
+			// on a floor one unit up, a body shot is no headshot
+			NewGame();
+			StartSinglePlayer().Position = new TVector3( 0, 1, 0 );
+			Cpu( 0 ).Position = new TVector3( 0, 1, -10 );
+			Play( "", "RightTrigger 1" );
+			Assert.Contains( "CPU Soldier 1: (0.00, 1.00, -10.00) facing 180 Hit damage 25/100", mScreen );
 		}
 
 		[Fact]
