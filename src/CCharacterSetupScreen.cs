@@ -81,23 +81,23 @@ namespace TaskForce2
 		{
 			// Clears every callback registered in OnOpen so a closed layer no longer receives
 			// button or focus events.
-			RegisterButtonCallback( "Soldier01Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier02Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier03Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier04Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier05Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier06Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier07Name", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "Soldier08Name", (Engine.Gui.CButton.Callback) null );
+			RegisterButtonCallback( "Soldier01Name", null );
+			RegisterButtonCallback( "Soldier02Name", null );
+			RegisterButtonCallback( "Soldier03Name", null );
+			RegisterButtonCallback( "Soldier04Name", null );
+			RegisterButtonCallback( "Soldier05Name", null );
+			RegisterButtonCallback( "Soldier06Name", null );
+			RegisterButtonCallback( "Soldier07Name", null );
+			RegisterButtonCallback( "Soldier08Name", null );
 
-			RegisterFocusCallback( "Soldier01Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier02Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier03Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier04Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier05Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier06Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier07Name", (Engine.Gui.CButton.FocusCallback) null );
-			RegisterFocusCallback( "Soldier08Name", (Engine.Gui.CButton.FocusCallback) null );
+			RegisterFocusCallback( "Soldier01Name", null );
+			RegisterFocusCallback( "Soldier02Name", null );
+			RegisterFocusCallback( "Soldier03Name", null );
+			RegisterFocusCallback( "Soldier04Name", null );
+			RegisterFocusCallback( "Soldier05Name", null );
+			RegisterFocusCallback( "Soldier06Name", null );
+			RegisterFocusCallback( "Soldier07Name", null );
+			RegisterFocusCallback( "Soldier08Name", null );
 
 			base.OnClose( closingAllLayers );
 		}

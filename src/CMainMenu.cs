@@ -32,7 +32,7 @@ namespace TaskForce2
 
 		protected override void OnClose( bool closingAllLayers )
 		{
-			RegisterButtonCallback( "Unlock", (Engine.Gui.CButton.Callback) null );
+			RegisterButtonCallback( "Unlock", null );
 
 			base.OnClose( closingAllLayers );
 		}

@@ -51,13 +51,13 @@ namespace TaskForce2
 
 		protected override void OnClose( bool closingAllLayers )
 		{
-			RegisterButtonCallback( "StartMatch", (Engine.Gui.CButton.Callback) null );
-			RegisterButtonCallback( "CharacterSetup", (Engine.Gui.CButton.Callback) null );
+			RegisterButtonCallback( "StartMatch", null );
+			RegisterButtonCallback( "CharacterSetup", null );
 
-			RegisterSpinnerCallback( "Difficulty", (Engine.Gui.CSpinner.Callback) null );
-			RegisterSpinnerCallback( "TimeLimit", (Engine.Gui.CSpinner.Callback) null );
-			RegisterSpinnerCallback( "ScoreLimit", (Engine.Gui.CSpinner.Callback) null );
-			RegisterSpinnerCallback( "Lighting", (Engine.Gui.CSpinner.Callback) null );
+			RegisterSpinnerCallback( "Difficulty", null );
+			RegisterSpinnerCallback( "TimeLimit", null );
+			RegisterSpinnerCallback( "ScoreLimit", null );
+			RegisterSpinnerCallback( "Lighting", null );
 
 			// Bye the reference...
 			GameMode = null;
@@ -109,7 +109,7 @@ namespace TaskForce2
 			}
 
 			// Unregistered before closing so a repeated press cannot start the level twice.
-			RegisterButtonCallback( "StartMatch", (Engine.Gui.CButton.Callback) null );
+			RegisterButtonCallback( "StartMatch", null );
 			CloseThisLayer();
 		}
 
