@@ -158,8 +158,7 @@ namespace TaskForce2
 
         protected override int OnLoopWaitingState(TTime elapsed)
         {
-            int falseOrTrue = base.OnLoopWaitingState(elapsed);
-            return falseOrTrue;
+            return base.OnLoopWaitingState(elapsed);
         }
 
         protected override void OnLeaveWaitingState()
@@ -177,7 +176,7 @@ namespace TaskForce2
 
         protected override int OnLoopPlayingState(TTime elapsed)
         {
-            int falseOrTrue = base.OnLoopPlayingState(elapsed);
+            int stateId = base.OnLoopPlayingState(elapsed);
             // The level time is the time spent in the playing state, so it restarts whenever that
             // state is entered again.
             LevelTime = StateMachine.CurrentStateLoopTime;
@@ -192,7 +191,7 @@ namespace TaskForce2
                 bloodEmitter.Rate = CMath.Clamp(bloodEmitter.Rate - rateDecrement, 0, 1);
             }
 
-            return falseOrTrue;
+            return stateId;
         }
 
         protected override void OnLeavePlayingState()
@@ -216,8 +215,7 @@ namespace TaskForce2
 
         protected override int OnLoopFinishedState(TTime elapsed)
         {
-            int falseOrTrue = base.OnLoopFinishedState(elapsed);
-            return falseOrTrue;
+            return base.OnLoopFinishedState(elapsed);
         }
 
         protected void PlaySound(ESoundId id, TTime stoppedTime)
@@ -280,15 +278,15 @@ namespace TaskForce2
 
         protected void DropItems()
         {
-            TVector3 offset1 = new TVector3(1, 1, 0) * 0.5f;
+            TVector3 ammoOffset = new TVector3(1, 1, 0) * 0.5f;
             // Y is overwritten after scaling, so the ammo offset is (0.5, 0.7, 0) and the health
             // offset is (0, 0.75, 0.5).
-            offset1.Y = 0.7f;
-            CreateTrigger("Ammo", Position + offset1);
+            ammoOffset.Y = 0.7f;
+            CreateTrigger("Ammo", Position + ammoOffset);
 
-            TVector3 offset2 = new TVector3(0, 0, 1) * 0.5f;
-            offset2.Y = 0.75f;
-            CreateTrigger("Health", Position + offset2);
+            TVector3 healthOffset = new TVector3(0, 0, 1) * 0.5f;
+            healthOffset.Y = 0.75f;
+            CreateTrigger("Health", Position + healthOffset);
         }
 
         protected void EmitBloodParticles(TVector3 contactPoint)

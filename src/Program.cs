@@ -40,9 +40,9 @@ namespace TaskForce2
                     // without the game's physics state.
                     Simulator.Reset();
 
-                    using (CExceptionHandler w = new CExceptionHandler(e, "fonts\\Debug"))
+                    using (CExceptionHandler handler = new CExceptionHandler(e, "fonts\\Debug"))
                     {
-                        w.Run();
+                        handler.Run();
                     }
                 }
             }
