@@ -13,7 +13,7 @@ namespace TaskForce2
             CPropertyParser customDataParser = new CPropertyParser(param.CustomData);
             // Only the TeamPlay flag is read from the custom data; when absent it is taken as
             // false.
-            mTeamPlay = customDataParser != null ? customDataParser.GetBoolProperty("TeamPlay") : false;
+            mTeamPlay = customDataParser.GetBoolProperty("TeamPlay");
         }
 
         protected override void OnOpen(object param)

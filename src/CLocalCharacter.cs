@@ -74,7 +74,6 @@ namespace TaskForce2
 			this.mUseAimingFriction = false;
 			this.mInvertYAxis = false;
       
-			CPropertyParser levelProperties = param.CustomLevelProperties;
 			CPropertyParser characterProperties = (param.Template != null) ?
 				param.Template.GetCustomProperties() : null;
       
@@ -375,7 +374,6 @@ namespace TaskForce2
 
 		private void ShowCrosshair( bool show )
 		{
-			CGun gun = this.ActiveWeapon as CGun;
 		}
 
 		#endregion
@@ -648,8 +646,6 @@ namespace TaskForce2
             
 			// update display
 
-			bool onPC = CPlatform.IsPC;
-
 			CPlayerDisplay display = this.Display as CPlayerDisplay;
 			if( display != null )
 			{
@@ -689,8 +685,6 @@ namespace TaskForce2
 		{
 			base.OnEnterFinishedState();
 
-			CPlayerDisplay display = this.Display as CPlayerDisplay;
-
 			this.ResetLinearVelocity();
 
 			// stand idle only while still alive
@@ -713,8 +707,6 @@ namespace TaskForce2
 				// update camera
 				this.mCamera.Position = this.Position;
 				this.mCamera.Speed = velocity;
-
-				bool onPC = CPlatform.IsPC;
 			}
 
 			return stateId;
@@ -879,9 +871,7 @@ namespace TaskForce2
 		{
 			get
 			{
-				bool objectiveAchieved = false;
-
-				return objectiveAchieved;
+				return false;
 			}
 		}
 
@@ -1145,10 +1135,7 @@ namespace TaskForce2
 				const int NOTIFICATION_DURATION = 3000;
 				TTime timeout = TTime.FromMilliseconds( NOTIFICATION_DURATION );
 
-				IPlayer victim = null;
-				IPlayer killer = null;
-
-				victim = session.GetPlayerById( msg.VictimId );
+				IPlayer victim = session.GetPlayerById( msg.VictimId );
 				string victimName = ( victim != null ) ? victim.Name : null;
 
 				// Notices are skipped when the victim is unknown to the session or has no name.
@@ -1175,7 +1162,7 @@ namespace TaskForce2
 						// local player is a bystander
 
 						// remote player is the killer
-						killer = session.GetPlayerById( msg.KillerId );
+						IPlayer killer = session.GetPlayerById( msg.KillerId );
 						string killerName = ( killer != null ) ? killer.Name : null;
 
 						if( !string.IsNullOrEmpty( killerName ) )

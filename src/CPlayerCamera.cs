@@ -64,7 +64,6 @@ namespace TaskForce2
         {
             base.ChangeCamera();
 
-            IFirstPersonShooterCamera camera = GetFirstPersonShooterCamera();
             // A zero-time update moves the camera into place right away without advancing the bob
             // phase.
             Update(new TTime());

@@ -59,7 +59,6 @@ namespace Engine
 		private static bool mDemo = true;
 
 		public static bool IsDemoVersion { get { return mDemo; } }
-		public static bool IsPC { get { return false; } }
 
 		/// <summary>
 		/// Shows the offer; nothing is sold here.
