@@ -22,11 +22,11 @@ namespace TaskForce2
 		}
 
 		/// <summary>
-		/// Reads the profile of controller 0 only; callers must handle a null result.
+		/// Reads the profile of the first controller only; callers must handle a null result.
 		/// </summary>
 		private CProfileData GetProfileData()
 		{
-			return Engine.Input.API.ControllerManager.GetProfileData<CProfileData>( 0 );
+			return Engine.Input.API.ControllerManager.GetProfileData<CProfileData>( Engine.Input.EControllerId.ControllerId1 );
 		}
 
 		protected override void OnOpen( object param )

@@ -88,7 +88,7 @@ namespace TaskForce2
 			#region --- Create sub-entities ---
 
 			// add camera
-			this.mCamera = new CPlayerCamera( 0, param.LocalIndex );
+			this.mCamera = new CPlayerCamera( (int) ESubEntityId.Camera, param.LocalIndex );
 			this.AddSubEntity( this.mCamera );
 
 			#endregion
