@@ -187,8 +187,8 @@ namespace TaskForce2
 			// the next button gains it.
 			if ( gain )
 			{
-				HideWindow( "Team1", !( 0 == team ) );
-				HideWindow( "Team2", !( 1 == team ) );
+				HideWindow( "Team1", 0 != team );
+				HideWindow( "Team2", 1 != team );
 			}
 		}
 
